@@ -1,0 +1,22 @@
+namespace Britetec.RcpPlus {
+using Britetec.RcpPlus;
+
+public class NetworkScanner
+{
+	public static unsafe void triggerScan(int mode)
+	{
+		// cast to short to properly handle negative numbers
+		rcpplus.NetworkScanner.triggerScan((short) mode,
+				(MulticastFlags) (MulticastFlags.MCFlagDiscovery |
+						  MulticastFlags.MCFlagProgramPortChange |
+						  MulticastFlags.MCFlagSubnetForce),
+				(short) 255, (short) 255);
+	}
+
+	public static void releaseDetailBuffers()
+	{
+		rcpplus.NetworkScanner.releaseDetailBuffers();
+	}
+};
+
+}

@@ -1,0 +1,18 @@
+using Britetec.RcpPlus;
+
+namespace Britetec.RcpPlus {
+    /// <summary>
+    /// Plain field holder for the header values of one protocol message; the wrapper shown never
+    /// fills it itself.
+    /// </summary>
+    public class RcpHeader {
+        public OpCode opCode;
+        public byte action;
+        public int transactionId;
+        public ushort clientId;
+        public ushort num;
+        public uint sessionId;
+        public int status;
+    }
+
+}
