@@ -3,6 +3,7 @@ namespace Britetec.RcpPlus {
 /// One exception type per protocol error, each with no extra state, so callers can catch a single
 /// error case by type.
 /// </summary>
+public class RcpException : System.Exception {};
 public class UnknownErrorException : RcpException {};
 public class InvalidVersionException : RcpException {};
 public class NotRegisteredException : RcpException {};

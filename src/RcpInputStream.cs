@@ -66,23 +66,32 @@ namespace Britetec.RcpPlus {
         }
 
         /// <summary>
-        /// Same clamping as the byte overload, but Marshal.Copy into a char array copies count
-        /// chars, two bytes each, from native memory.
+        /// Same clamping as the byte overload, counted in chars of two bytes each.
         /// </summary>
         public unsafe int read(char []buffer, int index, int count)
         {
             rcpplus.RcpInputStream *tmp = (rcpplus.RcpInputStream *) pNative;
 
             tmp->checkReadBoundary();
-            int avail = tmp->available();
+            int avail = tmp->available() / 2;
             if (avail < count) {
                 count = avail;
             }
 
             IntPtr buf_ptr;
-            buf_ptr = new IntPtr(tmp->read(count));
+            buf_ptr = new IntPtr(tmp->read(count * 2));
             Marshal.Copy(buf_ptr, buffer, index, count);
             return count;
+        }
+
+        public unsafe byte readOctet()
+        {
+            return ((rcpplus.RcpInputStream *)pNative)->readOctet();
+        }
+
+        public unsafe uint readULong()
+        {
+            return ((rcpplus.RcpInputStream *)pNative)->readULong();
         }
 
         public unsafe int available()

@@ -56,13 +56,12 @@ namespace Britetec.RcpPlus {
         }
 
         /// <summary>
-        /// Marshal.Copy from a char array writes count chars, which is twice count bytes, into
-        /// space reserved for count bytes.
+        /// Reserves two bytes for each of the count chars and copies them in.
         /// </summary>
         public unsafe void write(char []buffer, int index, int count)
         {
             void *ptr;
-            ptr = ((rcpplus.RcpOutputStream*)pNative)->prepareBuffer(count);
+            ptr = ((rcpplus.RcpOutputStream*)pNative)->prepareBuffer(count * 2);
             IntPtr buf_ptr;
             buf_ptr = new IntPtr(ptr);
             Marshal.Copy(buffer, index, buf_ptr, count);

@@ -42,12 +42,11 @@ namespace Britetec.RcpPlus {
 		}
 
 		/// <summary>
-		/// Always returns 0; the native result code is discarded.
+		/// Returns the native result code.
 		/// </summary>
 		public static int setLoggingRetentionTime(int days)
 		{
-			rcpSystemSetLoggingRetentionTime(days);
-			return 0;
+			return rcpSystemSetLoggingRetentionTime(days);
 		}
     
 		public static int setLoggingFilter(String path)
