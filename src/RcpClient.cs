@@ -11,8 +11,38 @@ namespace Britetec.RcpPlus {
 	{
 		protected unsafe void *pClient;
 
+		private static unsafe readonly rcpplus.MessageCallback messageCallback = onMessage;
+
 		protected RcpClient()
 		{
+		}
+
+		/// <summary>
+		/// Keeps cb and its object behind a key until unsubscribeMessageCallback, and has the
+		/// native client hand each message with opCode to onMessage under that key.
+		/// </summary>
+		public unsafe int subscribeMessageCallback(OpCode opCode, RcpCallback cb, Object @object)
+		{
+			IntPtr key = RcpSystem.pushCallback(cb, @object, true);
+			((rcpplus.RcpClient *)pClient)->subscribeMessage((uint) (int) opCode, key, messageCallback);
+			return key.ToInt32();
+		}
+
+		private static unsafe void onMessage(IntPtr key, rcpplus.RcpHeader *hdr, rcpplus.RcpInputStream *payload)
+		{
+			RcpCallback cb = null;
+			Object @object = null;
+			RcpSystem.popCallback(key, ref cb, ref @object);
+
+			RcpHeader header = new RcpHeader();
+			header.opCode = (OpCode) (int) hdr->opCode;
+			header.action = hdr->action;
+			header.transactionId = hdr->transactionId;
+			header.clientId = hdr->clientId;
+			header.num = hdr->num;
+			header.sessionId = hdr->sessionId;
+			header.status = hdr->status;
+			cb(@object, header, new RcpInputStream(payload));
 		}
 
 		/// <summary>

@@ -2,8 +2,8 @@ using Britetec.RcpPlus;
 
 namespace Britetec.RcpPlus {
     /// <summary>
-    /// Plain field holder for the header values of one protocol message; the wrapper shown never
-    /// fills it itself.
+    /// Plain field holder for the header values of one protocol message; RcpClient fills it for
+    /// each message that it hands to a subscribed callback.
     /// </summary>
     public class RcpHeader {
         public OpCode opCode;

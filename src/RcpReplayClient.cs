@@ -1,5 +1,6 @@
 namespace Britetec.RcpPlus {
     using System;
+    using System.Runtime.InteropServices;
     using Britetec.RcpPlus;
 
     /// <summary>
@@ -9,6 +10,22 @@ namespace Britetec.RcpPlus {
     public class RcpReplayClient : RcpClient
     {
         private unsafe void *pReplayClient;
+
+        /// <summary>
+        /// Connects to the unit at "host[:port]"; the ANSI copy of the address is freed after the
+        /// call.
+        /// </summary>
+        public unsafe RcpReplayClient(String address)
+        {
+            IntPtr param = Marshal.StringToHGlobalAnsi(address);
+            rcpplus.RcpReplayClient *client = rcpplus.RcpReplayClient.create((sbyte *) param.ToPointer());
+
+            IntPtr tmp = new IntPtr(param.ToPointer());
+            Marshal.FreeHGlobal(tmp);
+
+            setClient(client);
+            setReplayClient(client);
+        }
 
         public unsafe void seek(uint time)
         {

@@ -1,5 +1,6 @@
 namespace Britetec.RcpPlus {
 using System;
+using System.Runtime.InteropServices;
 using Britetec.RcpPlus;
 
 /// <summary>
@@ -8,6 +9,21 @@ using Britetec.RcpPlus;
 public class RtpStreamer : RcpClient
 {
 	private unsafe void *pStreamer;
+
+	/// <summary>
+	/// Connects to the unit at "host[:port]" and connects video; the ANSI copy of the address is
+	/// freed after the call.
+	/// </summary>
+	public unsafe RtpStreamer(String address)
+	{
+		IntPtr param = Marshal.StringToHGlobalAnsi(address);
+		pStreamer = rcpplus.RtpStreamer.create((sbyte *) param.ToPointer());
+
+		IntPtr tmp = new IntPtr(param.ToPointer());
+		Marshal.FreeHGlobal(tmp);
+
+		setClient(pStreamer);
+	}
 
 	public unsafe void disconnectVideo()
 	{
