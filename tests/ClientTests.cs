@@ -170,5 +170,18 @@ public class ClientTests : IDisposable
 		File.Delete(path);
 		Assert.NotEqual(0, client.startFirmwareUpload(path));
 	}
+
+	[Fact]
+	public void networkScan()
+	{
+		Environment.SetEnvironmentVariable("RCPP_SCAN_TARGET", "127.0.0.1:" + unit.scanPort);
+		NetworkScanner.triggerScan(-1);
+		Assert.Equal(1, rcpplus.NetworkScanner.detailBufferCount);
+		NetworkScanner.triggerScan((int) ScanMode.ReportDetails);
+		Assert.Equal(1, rcpplus.NetworkScanner.detailBufferCount);
+		Assert.Equal(new[] { new KeyValuePair<short, uint>(-1, 7), new KeyValuePair<short, uint>(1, 7) }, unit.discoveries);
+		NetworkScanner.releaseDetailBuffers();
+		Assert.Equal(0, rcpplus.NetworkScanner.detailBufferCount);
+	}
 }
 }
