@@ -57,18 +57,18 @@ public unsafe struct RcpClient
 
 	public int sendRequest(int timeout, uint opCode, RcpOutputStream *payload, RcpInputStream *response)
 	{
-		byte[] reply;
-		int ret = conn.request(timeout, opCode, payload->toArray(), out reply);
-		if (reply != null) {
-			response->fill(reply);
-		}
-		return ret;
+		return sendRequest(timeout, opCode, payload->toArray(), response);
 	}
 
 	public int sendRequest(int timeout, uint opCode, RcpInputStream *response)
 	{
+		return sendRequest(timeout, opCode, new byte[0], response);
+	}
+
+	private int sendRequest(int timeout, uint opCode, byte[] payload, RcpInputStream *response)
+	{
 		byte[] reply;
-		int ret = conn.request(timeout, opCode, new byte[0], out reply);
+		int ret = conn.request(timeout, opCode, payload, out reply);
 		if (reply != null) {
 			response->fill(reply);
 		}
@@ -301,7 +301,7 @@ internal class Connection
 			close();
 			return;
 		}
-		ownAddress = Frame.bigEndian(((IPEndPoint) tcp.Client.LocalEndPoint).Address.MapToIPv4().GetAddressBytes());
+		ownAddress = Frame.bigEndian(((IPEndPoint) tcp.Client.LocalEndPoint).Address.GetAddressBytes());
 		reader = new Thread(readFrames);
 		reader.IsBackground = true;
 		reader.Start();
