@@ -7,10 +7,10 @@ public class NetworkScanner
 	{
 		// cast to short to properly handle negative numbers
 		rcpplus.NetworkScanner.triggerScan((short) mode,
-				(MulticastFlags) (MulticastFlags.MCFlagDiscovery |
-						  MulticastFlags.MCFlagProgramPortChange |
-						  MulticastFlags.MCFlagSubnetForce),
-				(short) 255, (short) 255);
+				MulticastFlags.MCFlagDiscovery |
+				MulticastFlags.MCFlagProgramPortChange |
+				MulticastFlags.MCFlagSubnetForce,
+				255, 255);
 	}
 
 	public static void releaseDetailBuffers()

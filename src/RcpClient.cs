@@ -24,7 +24,7 @@ namespace Britetec.RcpPlus {
 		public unsafe int subscribeMessageCallback(OpCode opCode, RcpCallback cb, Object @object)
 		{
 			IntPtr key = RcpSystem.pushCallback(cb, @object, true);
-			((rcpplus.RcpClient *)pClient)->subscribeMessage((uint) (int) opCode, key, messageCallback);
+			((rcpplus.RcpClient *)pClient)->subscribeMessage((uint) opCode, key, messageCallback);
 			return key.ToInt32();
 		}
 
@@ -35,7 +35,7 @@ namespace Britetec.RcpPlus {
 			RcpSystem.popCallback(key, ref cb, ref @object);
 
 			RcpHeader header = new RcpHeader();
-			header.opCode = (OpCode) (int) hdr->opCode;
+			header.opCode = (OpCode) hdr->opCode;
 			header.action = hdr->action;
 			header.transactionId = hdr->transactionId;
 			header.clientId = hdr->clientId;
@@ -64,7 +64,7 @@ namespace Britetec.RcpPlus {
 		public unsafe int sendRequest(int timeout, OpCode opCode, RcpOutputStream payload, RcpInputStream response)
 		{
 			return ((rcpplus.RcpClient*)pClient)->sendRequest(
-				timeout, (uint) (int) opCode,
+				timeout, (uint) opCode,
 				(rcpplus.RcpOutputStream*) payload.getNative(),
 				(rcpplus.RcpInputStream*) response.getNative());
 		}
@@ -75,7 +75,7 @@ namespace Britetec.RcpPlus {
 		public unsafe int sendRequest(int timeout, OpCode opCode, RcpInputStream response)
 		{
 			return ((rcpplus.RcpClient*)pClient)->sendRequest(
-				timeout, (uint) (int) opCode,
+				timeout, (uint) opCode,
 				(rcpplus.RcpInputStream*) response.getNative());
 		}
 
@@ -85,7 +85,7 @@ namespace Britetec.RcpPlus {
 		public unsafe int sendRequest(int timeout, OpCode opCode, RcpOutputStream payload)
 		{
 			return ((rcpplus.RcpClient*)pClient)->sendRequest(
-				timeout, (uint) (int) opCode,
+				timeout, (uint) opCode,
 				(rcpplus.RcpOutputStream*) payload.getNative(), null, 0);
 		}
 
@@ -97,7 +97,7 @@ namespace Britetec.RcpPlus {
 		{
 			RcpOutputStream payload = new RcpOutputStream();
 			return ((rcpplus.RcpClient*)pClient)->sendRequest(
-				timeout, (uint) (int) opCode,
+				timeout, (uint) opCode,
 				(rcpplus.RcpOutputStream*) payload.getNative(), null, 0);
 		}
 

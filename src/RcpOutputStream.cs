@@ -96,9 +96,9 @@ namespace Britetec.RcpPlus {
 
             // Example: for "abc" t2 stops three bytes past t, so l is 3 and writeString receives
             // 4, counting the terminator.
-            uint l = (uint) ((int) t2 - (int) t);
+            int l = (int) (t2 - t);
 
-            ((rcpplus.RcpOutputStream*)pNative)->writeString(t, (int) l + 1);
+            ((rcpplus.RcpOutputStream*)pNative)->writeString(t, l + 1);
             tmp = new IntPtr(tmp.ToPointer());
             Marshal.FreeHGlobal(tmp);
         }
