@@ -109,8 +109,7 @@ namespace Britetec.RcpPlus {
 			IntPtr param = Marshal.StringToHGlobalAnsi(path);
 			int ret = ((rcpplus.RcpClient*)pClient)->startFirmwareUpload((sbyte *) param.ToPointer());
 
-			IntPtr tmp = new IntPtr(param.ToPointer());
-			Marshal.FreeHGlobal(tmp);
+			Marshal.FreeHGlobal(param);
 
 			return ret;
 		}

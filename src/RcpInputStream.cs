@@ -30,8 +30,7 @@ namespace Britetec.RcpPlus {
 
         public unsafe RcpInputStream()
         {
-            rcpplus.RcpInputStream *tmp = rcpplus.RcpInputStream.create();
-            pNative = pOwnNative = tmp;
+            pNative = pOwnNative = rcpplus.RcpInputStream.create();
         }
 
         /// <summary>
@@ -96,8 +95,7 @@ namespace Britetec.RcpPlus {
 
         public unsafe int available()
         {
-            rcpplus.RcpInputStream *tmp = (rcpplus.RcpInputStream*)pNative;
-            return tmp->available();
+            return ((rcpplus.RcpInputStream *)pNative)->available();
         }
 
         public unsafe void *getNative()

@@ -13,8 +13,7 @@ namespace Britetec.RcpPlus {
 
         public unsafe RcpOutputStream()
         {
-            rcpplus.RcpOutputStream *tmp = rcpplus.RcpOutputStream.create();
-            pNative = tmp;
+            pNative = rcpplus.RcpOutputStream.create();
         }
 
         public unsafe void writeFlag(bool v)
@@ -48,10 +47,8 @@ namespace Britetec.RcpPlus {
         /// </summary>
         public unsafe void write(byte []buffer, int index, int count)
         {
-            void *ptr;
-            ptr = ((rcpplus.RcpOutputStream*)pNative)->prepareBuffer(count);
             IntPtr buf_ptr;
-            buf_ptr = new IntPtr(ptr);
+            buf_ptr = new IntPtr(((rcpplus.RcpOutputStream*)pNative)->prepareBuffer(count));
             Marshal.Copy(buffer, index, buf_ptr, count);
         }
 
@@ -60,10 +57,8 @@ namespace Britetec.RcpPlus {
         /// </summary>
         public unsafe void write(char []buffer, int index, int count)
         {
-            void *ptr;
-            ptr = ((rcpplus.RcpOutputStream*)pNative)->prepareBuffer(count * 2);
             IntPtr buf_ptr;
-            buf_ptr = new IntPtr(ptr);
+            buf_ptr = new IntPtr(((rcpplus.RcpOutputStream*)pNative)->prepareBuffer(count * 2));
             Marshal.Copy(buffer, index, buf_ptr, count);
         }
 
@@ -76,7 +71,6 @@ namespace Britetec.RcpPlus {
             IntPtr tmp;
             tmp = Marshal.StringToHGlobalUni(@string);
             ((rcpplus.RcpOutputStream*)pNative)->writeWString((char *)tmp.ToPointer());
-            tmp = new IntPtr(tmp.ToPointer());
             Marshal.FreeHGlobal(tmp);
         }
 
@@ -99,7 +93,6 @@ namespace Britetec.RcpPlus {
             int l = (int) (t2 - t);
 
             ((rcpplus.RcpOutputStream*)pNative)->writeString(t, l + 1);
-            tmp = new IntPtr(tmp.ToPointer());
             Marshal.FreeHGlobal(tmp);
         }
 
@@ -108,7 +101,6 @@ namespace Britetec.RcpPlus {
             IntPtr tmp;
             tmp = Marshal.StringToHGlobalAnsi(@string);
             ((rcpplus.RcpOutputStream*)pNative)->writeHostId((sbyte *)tmp.ToPointer());
-            tmp = new IntPtr(tmp.ToPointer());
             Marshal.FreeHGlobal(tmp);
         }
 

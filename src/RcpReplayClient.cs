@@ -20,8 +20,7 @@ namespace Britetec.RcpPlus {
             IntPtr param = Marshal.StringToHGlobalAnsi(address);
             rcpplus.RcpReplayClient *client = rcpplus.RcpReplayClient.create((sbyte *) param.ToPointer());
 
-            IntPtr tmp = new IntPtr(param.ToPointer());
-            Marshal.FreeHGlobal(tmp);
+            Marshal.FreeHGlobal(param);
 
             setClient(client);
             setReplayClient(client);

@@ -31,14 +31,11 @@ namespace Britetec.RcpPlus {
 			// The native side takes an ANSI char pointer, so the string is copied into unmanaged
 			// memory first.
 			IntPtr param = Marshal.StringToHGlobalAnsi(path);
-			unsafe {
-				int ret = rcpSystemSetLoggingDirectory(param);
+			int ret = rcpSystemSetLoggingDirectory(param);
 	
-				IntPtr tmp = new IntPtr(param.ToPointer());
-				Marshal.FreeHGlobal(tmp);
+			Marshal.FreeHGlobal(param);
 	
-				return ret;
-			}
+			return ret;
 		}
 
 		/// <summary>
@@ -52,14 +49,11 @@ namespace Britetec.RcpPlus {
 		public static int setLoggingFilter(String path)
 		{
 			IntPtr param = Marshal.StringToHGlobalAnsi(path);
-			unsafe {
-				int ret = rcpSystemSetLoggingFilter(param);
+			int ret = rcpSystemSetLoggingFilter(param);
 
-				IntPtr tmp = new IntPtr(param.ToPointer());
-				Marshal.FreeHGlobal(tmp);
+			Marshal.FreeHGlobal(param);
 
-				return ret;
-			}
+			return ret;
 		}
 
 		public static void terminate()

@@ -19,8 +19,7 @@ public class RtpStreamer : RcpClient
 		IntPtr param = Marshal.StringToHGlobalAnsi(address);
 		pStreamer = rcpplus.RtpStreamer.create((sbyte *) param.ToPointer());
 
-		IntPtr tmp = new IntPtr(param.ToPointer());
-		Marshal.FreeHGlobal(tmp);
+		Marshal.FreeHGlobal(param);
 
 		setClient(pStreamer);
 	}
